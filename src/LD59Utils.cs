@@ -43,7 +43,7 @@ public static class LD59Utils {
         beacon.Visible = false;
     }
 
-    public static void PlaceRandomSpaceBeacon(Node ctx, bool IsDirectional) {
+    public static void PlaceRandomSpaceBeacon(Node ctx, bool IsDirectional = false) {
         Vector2 beaconPos;
 
         bool TooNearly;

@@ -14,6 +14,8 @@ public class SaveLoadMetadata
 	public string Filename;
 }
 
+public class XMLSaveLoadGeneric<T, TMetadata> where T : class, new() { }
+
 public class XMLSaveLoad<T> : XMLSaveLoadGeneric<T, SaveLoadMetadata> where T : class, new() { }
 
 public class XMLSaveLoadDependsOn : Attribute
