@@ -33,9 +33,8 @@ public partial class ExpeditionButton : Button {
         this.ButtonPressTime = DateTime.Now;
 
         // Each press starts a fresh list, so toggling the button off and on again drops any picks
-        // already made.
+        // already made; turning the mode off frees their markers in UpdateVisuals.
         this.ExpeditionDests = new List<Vector2>();
-        this.ExpeditionMarkers = new List<Node2D>();
 
         UpdateVisuals();
     }
@@ -111,10 +110,9 @@ public partial class ExpeditionButton : Button {
                     UpdateVisuals();
                     if (this.ExpeditionDests.Count == Util.FindChildrenByType<Beacon>(this.GetTree().CurrentScene).Count()) {
                         var beacons = Util.FindChildrenByType<Beacon>(this.GetTree().CurrentScene).ToArray();
-                        // A destination counts once if it lies within EXPEDITION_RADIUS of any
-                        // beacon, so two picks on the same beacon both count and can make up for a
-                        // beacon that was missed.
-                        var successfulExpeditions = this.ExpeditionDests.Count(it => beacons.Any(beacon => beacon.GlobalPosition.DistanceTo(it) < EXPEDITION_RADIUS));
+                        // A beacon counts once if any destination lies within EXPEDITION_RADIUS of
+                        // it, so two picks on the same beacon can't make up for a missed one.
+                        var successfulExpeditions = beacons.Count(beacon => this.ExpeditionDests.Any(it => beacon.GlobalPosition.DistanceTo(it) < EXPEDITION_RADIUS));
                         GD.Print($"successfulExpeditions={successfulExpeditions} beacons.Length={beacons.Length}");
 
                         var outcomeLabel = Util.FindChildByName<Label>(this.GetTree().CurrentScene, "OutcomeLabel");
@@ -126,8 +124,7 @@ public partial class ExpeditionButton : Button {
                         var signalMap = Util.FindChildByType<SignalMap>(this.GetTree().CurrentScene);
                         signalMap.RevealMap();
 
-                        // Winning only needs as many hits as there are beacons, not one hit on
-                        // each beacon.
+                        // Winning needs one expedition to each beacon.
                         if (successfulExpeditions >= beacons.Length) {
                             GD.Print("You win the level!");
                             outcomeLabel.Text = "Expedition" + (beacons.Length > 1 ? "s" : "") + " Successful!";
