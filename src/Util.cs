@@ -12,17 +12,15 @@ public static class Util {
     /// The node's descendants that are a T and match the predicate, depth first in tree order,
     /// down to depth levels below the node.
     /// </summary>
-    public static List<T> FindChildrenByPredicate<T>(Node node, Func<T, bool> predicate, int depth = int.MaxValue) where T : Node {
-        var found = new List<T>();
-        if (depth <= 0) return found;
+    public static IEnumerable<T> FindChildrenByPredicate<T>(Node node, Func<T, bool> predicate, int depth = int.MaxValue) where T : Node {
+        if (depth <= 0) yield break;
         foreach (var child in node.GetChildren()) {
-            if (child is T it && predicate(it)) found.Add(it);
-            found.AddRange(FindChildrenByPredicate(child, predicate, depth - 1));
+            if (child is T it && predicate(it)) yield return it;
+            foreach (var found in FindChildrenByPredicate(child, predicate, depth - 1)) yield return found;
         }
-        return found;
     }
 
-    public static List<T> FindChildrenByType<T>(Node node) where T : Node => FindChildrenByPredicate<T>(node, _ => true);
+    public static IEnumerable<T> FindChildrenByType<T>(Node node) where T : Node => FindChildrenByPredicate<T>(node, _ => true);
 
     /// <summary>
     /// Returns null when no descendant is a T.
