@@ -76,7 +76,7 @@ public class Node
         foreach (var node in Walk()) node.Tree = null;
     }
 
-    internal IEnumerable<Node> Walk() => Children.ToList().SelectMany(child => child.Walk()).Prepend(this);
+    internal IEnumerable<Node> Walk() => Children.SelectMany(child => child.Walk()).Prepend(this);
 
     internal bool CanProcess()
     {
@@ -165,11 +165,7 @@ public class Viewport : Node
     {
         if (@event is InputEventMouseButton button) MousePosition = button.Position;
         Input.Track(@event);
-        foreach (var node in Walk().Reverse().ToList())
-        {
-            if (node.Tree == Tree && node.CanProcess()) node._Input(@event);
-        }
-        Tree.EndFrame();
+        Tree.Dispatch(Walk().Reverse(), node => node._Input(@event));
     }
 }
 
@@ -204,16 +200,22 @@ public class SceneTree
     /// <summary>
     /// One frame: _Process on each node in tree order.
     /// </summary>
-    public void Step(double delta = 1.0 / 60)
+    public void Step(double delta = 1.0 / 60) => Dispatch(Root.Walk(), node => node._Process(delta));
+
+    /// <summary>
+    /// Calls each node that is still in the tree and may process, over a snapshot taken first, so
+    /// nodes added or freed meanwhile don't break the walk; then ends the frame.
+    /// </summary>
+    internal void Dispatch(IEnumerable<Node> nodes, Action<Node> call)
     {
-        foreach (var node in Root.Walk().ToList())
+        foreach (var node in nodes.ToList())
         {
-            if (node.Tree == this && node.CanProcess()) node._Process(delta);
+            if (node.Tree == this && node.CanProcess()) call(node);
         }
         EndFrame();
     }
 
-    internal void EndFrame()
+    private void EndFrame()
     {
         FreeQueued();
         if (PendingScene == null) return;
