@@ -102,7 +102,7 @@ public static class LD59Utils {
     public static LD59Config LoadConfig() {
         // Open returns null when no file exists yet, so defaults apply and HasSeenTutorial is
         // false.
-        var file = FileAccess.Open(CONFIG_FILE_NAME, FileAccess.ModeFlags.Read);
+        using var file = FileAccess.Open(CONFIG_FILE_NAME, FileAccess.ModeFlags.Read);
         if (file != null) {
             var json = file.GetAsText(false);
             return JsonSerializer.Deserialize<LD59Config>(json);
@@ -114,7 +114,7 @@ public static class LD59Utils {
     }
 
     public static void SaveConfig(LD59Config conf) {
-        var file = FileAccess.Open(CONFIG_FILE_NAME, FileAccess.ModeFlags.Write);
+        using var file = FileAccess.Open(CONFIG_FILE_NAME, FileAccess.ModeFlags.Write);
         file.StoreString(JsonSerializer.Serialize(conf));
     }
 

@@ -74,7 +74,7 @@ public class Image : Resource
 /// <summary>
 /// user:// is godot/app_userdata/LD59 under $XDG_DATA_HOME (default ~/.local/share), as on Linux.
 /// </summary>
-public class FileAccess
+public class FileAccess : IDisposable
 {
     public enum ModeFlags { Read = 1, Write = 2 }
 
@@ -96,6 +96,11 @@ public class FileAccess
 
     public string GetAsText(bool skipCr = false) => File.ReadAllText(FilePath);
     public void StoreString(string text) => File.AppendAllText(FilePath, text);
+
+    /// <summary>
+    /// Each call above reads or writes the whole file at once, so nothing stays open to close.
+    /// </summary>
+    public void Dispose() { }
 }
 
 public static class OS
