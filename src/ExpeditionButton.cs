@@ -43,7 +43,7 @@ public partial class ExpeditionButton : Button {
         var beacons = Util.FindChildrenByType<Beacon>(this.GetTree().CurrentScene).ToArray();
         var expeditionLabel = Util.FindChildByName<Label>(this.GetTree().CurrentScene, "ExpeditionLabel");
         expeditionLabel.Visible = this.Active;
-        expeditionLabel.Text = $"Left click to send {(beacons.Length == 1 ? "an " : "")}expedition{(beacons.Length > 1 ? "s" : "")} to where you think the beacon is\nYou have selected the destination for {this.ExpeditionDests.Count}/{Util.FindChildrenByType<Beacon>(this.GetTree().CurrentScene).Count()} expedition{(this.ExpeditionDests.Count != 1 ? "s" : "")}.\nEscape to cancel";
+        expeditionLabel.Text = $"Left click to send {(beacons.Length == 1 ? "an " : "")}expedition{(beacons.Length > 1 ? "s" : "")} to where you think the beacon is\nYou have selected the destination for {this.ExpeditionDests.Count}/{beacons.Length} expedition{(this.ExpeditionDests.Count != 1 ? "s" : "")}.\nEscape to cancel";
 
         if (this.Active) {
             for (int i = 0; i < this.ExpeditionDests.Count; i++) {

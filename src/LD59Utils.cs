@@ -1,6 +1,4 @@
-using System.Dynamic;
 using System.Text.Json;
-using System.Text.Json.Serialization;
 using Godot;
 
 public static class LD59Utils {
@@ -59,13 +57,13 @@ public static class LD59Utils {
                 }
             }
             foreach (var _beacon in Util.FindChildrenByType<Beacon>(ctx.GetTree().CurrentScene)) {
-                if (_beacon.GlobalPosition.DistanceTo(beaconPos) < (100)) {
+                if (_beacon.GlobalPosition.DistanceTo(beaconPos) < 100) {
                     TooNearly = true;
                     break;
                 }
             }
             foreach (var player in Util.FindChildrenByType<PlayerShip>(ctx.GetTree().CurrentScene)) {
-                if (player.GlobalPosition.DistanceTo(beaconPos) < (200)) {
+                if (player.GlobalPosition.DistanceTo(beaconPos) < 200) {
                     TooNearly = true;
                     break;
                 }
@@ -109,8 +107,7 @@ public static class LD59Utils {
         }
 
 
-        var conf = new LD59Config();
-        return conf;
+        return new LD59Config();
     }
 
     public static void SaveConfig(LD59Config conf) {

@@ -29,7 +29,7 @@ public partial class Level : Node2D
 		for (int i = 0; i < NumPlanets; i++)
 		{
 			float angle = Util.RandF(0, Mathf.Pi * 2);
-			Node2D planet = (GD.Load<PackedScene>("res://actors/Planet1.tscn")).Instantiate<Node2D>();
+			Node2D planet = GD.Load<PackedScene>("res://actors/Planet1.tscn").Instantiate<Node2D>();
 			GetTree().CurrentScene.AddChild(planet);
 			// After ten failed tries the last placement is kept, even if it is within 40 units of
 			// the ship.

@@ -120,7 +120,7 @@ public partial class SignalMap : Sprite2D
 	}
 	private Color GenerateColorForCell(Vector2I cell)
 	{
-		float hue = (float)Grid[cell.X, cell.Y] / TopVal;
+		float hue = Grid[cell.X, cell.Y] / TopVal;
 		// The hue stops rising at 40% of TopVal, reaching 0.64. Cells at 1.5x TopVal or more are
 		// drawn white.
 		Color c = Color.FromHsv(Util.Clamp(hue, 0, 0.4f) * 1.6f, 0.6f, Util.Clamp(hue, 0, 0.4f) / 2 + 0.8f, 1);
@@ -182,7 +182,7 @@ public partial class SignalMap : Sprite2D
 		RevealedSquares[local.X, local.Y] = true;
 		if (CurrentImage != null)
 		{
-			CurrentImage.SetPixel(local.X, local.Y, GenerateColorForCell(new Vector2I(local.X, local.Y)));
+			CurrentImage.SetPixel(local.X, local.Y, GenerateColorForCell(local));
 			Texture = ImageTexture.CreateFromImage(CurrentImage);
 		}
 		else RegenerateTexture();
