@@ -44,31 +44,31 @@ public static class LD59Utils {
     public static void PlaceRandomSpaceBeacon(Node ctx, bool IsDirectional = false) {
         Vector2 beaconPos;
 
-        bool TooNearly;
+        bool tooNear;
         // Retry random points in a 400 by 400 square centred on the Sun until one lies outside
         // every body's radius, at least 100 from any beacon and at least 200 from any player ship.
         do {
             beaconPos = Util.FindChildByName<CelestialBody>(ctx.GetTree().CurrentScene, "Sun").GlobalPosition + new Vector2(Util.RandF(-200, 200), Util.RandF(-200, 200));
-            TooNearly = false;
+            tooNear = false;
             foreach (var body in Util.FindChildrenByType<CelestialBody>(ctx.GetTree().CurrentScene)) {
                 if (body.GlobalPosition.DistanceTo(beaconPos) < body.Radius) {
-                    TooNearly = true;
+                    tooNear = true;
                     break;
                 }
             }
             foreach (var _beacon in Util.FindChildrenByType<Beacon>(ctx.GetTree().CurrentScene)) {
                 if (_beacon.GlobalPosition.DistanceTo(beaconPos) < 100) {
-                    TooNearly = true;
+                    tooNear = true;
                     break;
                 }
             }
             foreach (var player in Util.FindChildrenByType<PlayerShip>(ctx.GetTree().CurrentScene)) {
                 if (player.GlobalPosition.DistanceTo(beaconPos) < 200) {
-                    TooNearly = true;
+                    tooNear = true;
                     break;
                 }
             }
-        } while (TooNearly);
+        } while (tooNear);
 
         var beaconPrefab = GD.Load<PackedScene>("res://actors/Beacon.tscn");
         var beacon = beaconPrefab.Instantiate<Beacon>();

@@ -27,19 +27,19 @@ public partial class SignalMap : Sprite2D
 				PrintGlobalToLocal(beacon.GlobalPosition);
 				if (!beacon.IsDirectional)
 				{
-					for (int ii = 200, i = 0; i < ii; ++i)
+					for (int rayCount = 200, i = 0; i < rayCount; ++i)
 					{
 						// These are 200 rays evenly spaced around the full circle.
-						SendSubSpaceSignal(beacon.GlobalPosition, new Vector2(Mathf.Cos((float)i / ii * Mathf.Pi * 2), Mathf.Sin((float)i / ii * Mathf.Pi * 2)) * Util.RandF(1f, 1.5f));
+						SendSubSpaceSignal(beacon.GlobalPosition, new Vector2(Mathf.Cos((float)i / rayCount * Mathf.Pi * 2), Mathf.Sin((float)i / rayCount * Mathf.Pi * 2)) * Util.RandF(1f, 1.5f));
 					}
 				}
 				else
 				{
 					float ang = Util.RandF(0, Mathf.Pi * 2);
-					for (int ii = 200, i = 0; i < ii; ++i)
+					for (int rayCount = 200, i = 0; i < rayCount; ++i)
 					{
 						// These are 200 rays fanned across 0.5 radians from a random heading.
-						SendSubSpaceSignal(beacon.GlobalPosition, new Vector2(Mathf.Cos(ang + (float)i / ii * 0.5f), Mathf.Sin(ang + (float)i / ii * 0.5f)) * Util.RandF(0.2f, 1.5f));
+						SendSubSpaceSignal(beacon.GlobalPosition, new Vector2(Mathf.Cos(ang + (float)i / rayCount * 0.5f), Mathf.Sin(ang + (float)i / rayCount * 0.5f)) * Util.RandF(0.2f, 1.5f));
 					}
 				}
 			}
@@ -55,10 +55,10 @@ public partial class SignalMap : Sprite2D
 	private Vector2I GlobalToLocal(Vector2 global)
 	{
 		// 1152 world units span 256 cells, so x = 576 maps to cell 128.
-		Vector2 localScale = global / new Vector2(1152, 1152) * new Vector2(SIGNAL_CELLS_PER_SIDE, SIGNAL_CELLS_PER_SIDE);
+		Vector2 localPos = global / new Vector2(1152, 1152) * new Vector2(SIGNAL_CELLS_PER_SIDE, SIGNAL_CELLS_PER_SIDE);
 		return new Vector2I(
-			Util.Clamp(Mathf.RoundToInt(localScale.X), 0, SIGNAL_CELLS_PER_SIDE - 1),
-			Util.Clamp(Mathf.RoundToInt(localScale.Y), 0, SIGNAL_CELLS_PER_SIDE - 1)
+			Util.Clamp(Mathf.RoundToInt(localPos.X), 0, SIGNAL_CELLS_PER_SIDE - 1),
+			Util.Clamp(Mathf.RoundToInt(localPos.Y), 0, SIGNAL_CELLS_PER_SIDE - 1)
 			);
 	}
 	/// <summary>
@@ -69,7 +69,7 @@ public partial class SignalMap : Sprite2D
 	private void SendSubSpaceSignal(Vector2 pos, Vector2 mov)
 	{
 		int fact = 2;
-		int remDepth = 0;
+		int bouncesLeft = 0;
 		// Half-size steps over twice as many iterations cover the same distance at finer
 		// resolution.
 		for (int dur = 0; dur < 1000 * fact; ++dur)
@@ -93,7 +93,7 @@ public partial class SignalMap : Sprite2D
 			if (OcclusionCache[cell.X, cell.Y])
 			{
 				// if within occlusion zone, bounce off it
-				if (remDepth <= 0)
+				if (bouncesLeft <= 0)
 				{
 					break;
 				}
@@ -101,7 +101,7 @@ public partial class SignalMap : Sprite2D
 				{
 					pos -= mov / fact * 3;
 					mov = -mov;
-					--remDepth;
+					--bouncesLeft;
 				}
 			}
 			mov += GravityCache[cell.X, cell.Y];
@@ -134,16 +134,16 @@ public partial class SignalMap : Sprite2D
 	{
 		CurrentImage = Image.CreateEmpty(SIGNAL_CELLS_PER_SIDE, SIGNAL_CELLS_PER_SIDE, false, Image.Format.Rgba8);
 		long maxVal = 0;
-		HashSet<long> sortedVals = new HashSet<long>();
+		HashSet<long> distinctVals = new HashSet<long>();
 		for (int col = 0; col < CurrentImage.GetWidth(); ++col)
 		{
 			for (int row = 0; row < CurrentImage.GetHeight(); ++row)
 			{
 				maxVal = Math.Max(maxVal, Grid[row, col]);
-				sortedVals.Add(Grid[row, col]);
+				distinctVals.Add(Grid[row, col]);
 			}
 		}
-		long[] arr = sortedVals.Order().ToArray();
+		long[] arr = distinctVals.Order().ToArray();
 		// This is the 90th percentile of distinct counts, not of all cells. Border cells are never
 		// counted, so 0 is always present and the array is never empty; with 50 distinct values
 		// this takes arr[45].
